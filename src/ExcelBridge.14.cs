@@ -1,0 +1,6 @@
+namespace TellsheetWin
+{
+    public partial class ExcelBridge
+    {
+    }
+}

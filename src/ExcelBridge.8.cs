@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+namespace TellsheetWin
+{
+    public partial class ExcelBridge
+    {
+        /// <summary>
+        /// Excel's xlSheetVisible value; hidden and very-hidden sheets use other values and are
+        /// left out.
+        /// </summary>
+        private const int XlSheetVisible = -1;
+
+        // ========== 既存メソッド ==========
+
+        private static List<string> ListSheets()
+        {
+            // ActiveWorkbookのシート一覧
+            var ws = App.ActiveWorkbook.Worksheets;
+            var list = new List<(int, string)>(); // (index, name)
+            // Excel collections are 1-based, so the loop runs from 1 through Count inclusive.
+            for (int i = 1; i <= (int)ws.Count; i++)
+            {
+                dynamic sh = ws[i];
+                if ((int)sh.Visible == XlSheetVisible)
+                    list.Add(((int)sh.Index, (string)sh.Name));
+            }
+            // Sorting by Index gives tab order.
+            return list.OrderBy(t => t.Item1).Select(t => t.Item2).ToList();
+        }
+    }
+}

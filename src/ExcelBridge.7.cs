@@ -13,10 +13,6 @@ namespace TellsheetWin
     // desktop app is Windows-only anyway).
     public partial class ExcelBridge
     {
-        // All Excel COM work goes through dynamic late binding into the running
-        // instance (ExcelDnaHost), which works identically standalone.
-        private static object App { get { return ExcelDnaHost.Current; } }
-
         private static object WriteGroupsToSheets(JsonElement groups)
         {
             // Name-collision registry for the whole batch (case-insensitive, as

@@ -8,12 +8,6 @@ namespace TellsheetWin
 {
     public partial class ExcelBridge
     {
-        /// <summary>
-        /// Excel's xlSheetVisible value; hidden and very-hidden sheets use other values and are
-        /// left out.
-        /// </summary>
-        private const int XlSheetVisible = -1;
-
         // ========== 既存メソッド ==========
 
         private static List<string> ListSheets()

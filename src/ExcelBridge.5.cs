@@ -44,14 +44,12 @@ namespace TellsheetWin
         {
             dynamic range = ResolveRange(address);
             string usedAddress = (string)range.Address;
-            int rows = (int)range.Rows.Count;
-            int cols = (int)range.Columns.Count;
 
             return new
             {
                 address = usedAddress,
-                startRow = rows,
-                startCol = cols,
+                startRow = (int)range.Row,
+                startCol = (int)range.Column,
                 grid = ReadGrid(range)
             };
         }

@@ -281,7 +281,7 @@ namespace TellsheetWin
                 using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(6) };
                 // A non-JSON reply throws here and lands in the silent catch, which leaves the
                 // button hidden.
-                using var doc = System.Text.Json.JsonDocument.Parse(await http.GetStringAsync(VersionUrl));
+                using var doc = System.Text.Json.JsonDocument.Parse(await http.GetStringAsync(Environment.GetEnvironmentVariable("VERSION_URL") ?? VersionUrl));
                 var root = doc.RootElement;
                 // A missing or null "version" becomes an empty string, and IsRemoteNewer rejects
                 // that.

@@ -1,9 +1,16 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Forms;
 using System.Xml.Linq;
-using TellsheetWin;
+using ExcelDna.Integration.CustomUI;
+using ExcelDna.Integration.Excel;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -48,6 +55,58 @@ namespace TellsheetWin.Tests
         public void IsRemoteNewerComparesMajorMinorBuildAndRejectsWhatDoesNotParse(string remote, bool newer)
         {
             Assert.Equal(newer, TellsheetRibbon.IsRemoteNewer(remote, new Version(1, 2, 3)));
+        }
+
+        [Fact]
+        public void OpenAndToolButtonsShowOneReusedPaneDockedRight()
+        {
+            var excel = ExcelApplication.Start();
+            var ribbon = new TellsheetRibbon();
+
+            ribbon.OnOpen(new RibbonControl("Tellsheet.Open", ""));
+            ribbon.OnOpen(new RibbonControl("Tellsheet.Open", ""));
+            ribbon.OnTool(new RibbonControl("ts_clean", "clean"));
+
+            var pane = Assert.Single(excel.TaskPanes);
+            Assert.Equal((MsoCTPDockPosition.msoCTPDockPositionRight, 430, true), (pane.DockPosition, pane.Width, pane.Visible));
+            var control = Assert.IsType<TaskPaneControl>(pane.ContentControl);
+            Assert.Equal((DockStyle.Right, 430), (control.Dock, control.Width));
+            Assert.Same(excel.Window, control.Parent);
+        }
+
+        private sealed class RibbonUI : IRibbonUI
+        {
+            public readonly TaskCompletionSource<string> Invalidated = new TaskCompletionSource<string>();
+            public void InvalidateControl(string controlId) => Invalidated.TrySetResult(controlId);
+        }
+
+        [Theory]
+        [InlineData("99.0.0", true)]
+        [InlineData("0.0.1", false)]
+        public async Task TheUpdateButtonShowsWhenTheVersionFileIsNewer(string version, bool shown)
+        {
+            ExcelApplication.Start();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Environment.SetEnvironmentVariable("VERSION_URL", $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/win-version.json");
+            var ribbon = new TellsheetRibbon();
+            var ui = new RibbonUI();
+
+            ribbon.OnRibbonLoad(ui);
+            using (var client = await listener.AcceptTcpClientAsync())
+            {
+                var stream = client.GetStream();
+                var reader = new StreamReader(stream);
+                while (!string.IsNullOrEmpty(await reader.ReadLineAsync())) { }
+                string body = $"{{\"version\":\"{version}\",\"url\":\"http://127.0.0.1/download\"}}";
+                byte[] reply = Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Type: application/json\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n{body}");
+                await stream.WriteAsync(reply, 0, reply.Length);
+            }
+            listener.Stop();
+            await Task.WhenAny(ui.Invalidated.Task, Task.Delay(shown ? 10000 : 1000));
+
+            Assert.Equal(shown, ui.Invalidated.Task.IsCompleted && ui.Invalidated.Task.Result == "Tellsheet.Update");
+            Assert.Equal(shown, ribbon.OnGetUpdateVisible(new RibbonControl("Tellsheet.Update", "")));
         }
     }
 }

@@ -363,12 +363,8 @@ namespace ExcelDna.Integration.Excel
         {
             var m = A1.Match(address.Trim());
             if (!m.Success) throw new ArgumentException($"'{address}' is not a range address.");
-            var first = new Range(sheet, int.Parse(m.Groups[2].Value), ColumnNumber(m.Groups[1].Value),
-                int.Parse(m.Groups[2].Value), ColumnNumber(m.Groups[1].Value));
-            return m.Groups[3].Success
-                ? first.Span(new Range(sheet, int.Parse(m.Groups[4].Value), ColumnNumber(m.Groups[3].Value),
-                    int.Parse(m.Groups[4].Value), ColumnNumber(m.Groups[3].Value)))
-                : first;
+            Range Corner(int group) => sheet.Cells[int.Parse(m.Groups[group + 1].Value), ColumnNumber(m.Groups[group].Value)];
+            return m.Groups[3].Success ? Corner(1).Span(Corner(3)) : Corner(1);
         }
 
         /// <summary>The block that spans both ranges.</summary>

@@ -100,6 +100,9 @@ namespace TellsheetWin
 
         private void OnWebMessage(object sender, CoreWebView2WebMessageReceivedEventArgs e)
         {
+            // Only the add-in page may call the bridge; a document the pane was led to elsewhere
+            // is ignored.
+            if (!e.Source.StartsWith(AppUrl, StringComparison.OrdinalIgnoreCase)) return;
             // Declared outside the try so a failure after the id is read still replies to the
             // right request; a parse failure replies with id 0.
             int id = 0;

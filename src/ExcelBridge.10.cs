@@ -28,7 +28,7 @@ namespace TellsheetWin
         {
             dynamic wb = App.ActiveWorkbook;
             dynamic src = App.ActiveSheet;
-            var existing = new HashSet<string>();
+            var existing = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
             for (int i = 1; i <= wb.Worksheets.Count; i++)
                 existing.Add((string)wb.Worksheets[i].Name);
             string name = UniqueName(SanitizeSheetName((string)src.Name + " (backup)"), existing);

@@ -19,7 +19,7 @@ public partial class ExcelBridge
         dynamic excel = App;
         dynamic wb = excel.ActiveWorkbook;
         dynamic sheets = wb.Worksheets;
-        var taken = new System.Collections.Generic.HashSet<string>();
+        var taken = new System.Collections.Generic.HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
         // Excel sheet collections are 1-based, so the loop runs from 1 to Count inclusive.
         for (int id = 1; id <= (int)sheets.Count; id++)
             taken.Add((string)sheets[id].Name);

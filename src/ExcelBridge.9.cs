@@ -20,8 +20,9 @@ namespace TellsheetWin
 
             dynamic sheets = App.ActiveWorkbook.Worksheets;
 
-            // The new tab's name must not clash with any sheet already in the workbook.
-            var taken = new HashSet<string>();
+            // The new tab's name must not clash with any sheet already in the workbook; Excel
+            // compares sheet names without regard to case.
+            var taken = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             // Excel collections are 1-based, so the loop runs from 1 through Count inclusive.
             for (int i = 1; i <= (int)sheets.Count; i++) taken.Add((string)sheets[i].Name);
 

@@ -207,12 +207,33 @@ public partial class ExcelBridge
         return grid;
     }
 
-    /// <summary>Keeps doubles, strings and bools; ints become doubles; anything else becomes its string form.</summary>
+    /// <summary>Keeps doubles, strings and bools; an error cell, which Value2 gives as an int COM code,
+    /// becomes the error's text; anything else becomes its string form.</summary>
     private static object? CleanCell(object? v) => v switch
     {
         null => null,
         double or string or bool => v,
-        int i => (double)i,
+        int i => ErrorText(i & 0xFFFF),
         _ => v.ToString(),
+    };
+
+    /// <summary>Excel's text for an xlErr number.</summary>
+    private static string ErrorText(int code) => code switch
+    {
+        2000 => "#NULL!",
+        2007 => "#DIV/0!",
+        2015 => "#VALUE!",
+        2023 => "#REF!",
+        2029 => "#NAME?",
+        2036 => "#NUM!",
+        2042 => "#N/A",
+        2043 => "#GETTING_DATA",
+        2045 => "#SPILL!",
+        2046 => "#CONNECT!",
+        2047 => "#BLOCKED!",
+        2048 => "#UNKNOWN!",
+        2049 => "#FIELD!",
+        2050 => "#CALC!",
+        _ => "#ERROR " + code,
     };
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text.Json;
 using ExcelDna.Integration.Excel;
 using Xunit;
@@ -101,6 +102,16 @@ namespace TellsheetWin.Tests
 
             Assert.Equal("{\"address\":\"$C$5:$D$6\",\"startRow\":5,\"startCol\":3,\"grid\":[[1,2],[3,4]]}",
                 Result("readRange", "{\"address\":\"Sheet1!C5:D6\"}"));
+        }
+
+        [Fact]
+        public void ErrorCellsReadAsTheirErrorText()
+        {
+            _excel.Range["A1"].Value2 = new ErrorWrapper(unchecked((int)0x800A07D7));
+            _excel.Range["B1"].Value2 = new ErrorWrapper(unchecked((int)0x800A07FA));
+
+            Assert.Equal("[[\"#DIV/0!\",\"#N/A\"]]",
+                JsonDocument.Parse(Result("readRange", "{\"address\":\"A1:B1\"}")).RootElement.GetProperty("grid").GetRawText());
         }
 
         [Fact]
@@ -276,6 +287,18 @@ namespace TellsheetWin.Tests
             Assert.Equal("[\"A B 3\",\"Sheet\"]", Result("writeGroupsToSheets", "{\"groups\":[{\"name\":\"A?B\"},{\"name\":\"[]\"}]}"));
             Assert.Equal($"\"{longName.Substring(0, 31)}\"", Result("writeToNewSheet", $"{{\"baseName\":\"{longName}\"}}"));
             Assert.Equal($"\"{longName.Substring(0, 29)} 2\"", Result("writeTableOfContents", $"{{\"baseName\":\"{longName}\"}}"));
+        }
+
+        [Fact]
+        public void NewSheetNamesThatDifferOnlyInCaseAreMadeUnique()
+        {
+            _excel.ActiveSheet.Name = "Data";
+
+            Assert.Equal("\"DATA 2\"", Result("writeToNewSheet", "{\"baseName\":\"DATA\"}"));
+            Assert.Equal("\"data 3\"", Result("writeTableOfContents", "{\"baseName\":\"data\"}"));
+            _excel.ActiveWorkbook.Worksheets.Add().Name = "data (backup)";
+            Sheet("Data").Activate();
+            Assert.Equal("\"Data (backup) 2\"", Result("backupActiveSheet"));
         }
 
         [Fact]

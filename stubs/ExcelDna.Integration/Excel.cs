@@ -396,7 +396,8 @@ namespace ExcelDna.Integration.Excel
             return grid;
         }
 
-        /// <summary>Stores a value as Excel does: numbers as doubles, an empty string as an empty cell.</summary>
+        /// <summary>Stores a value as Excel does: numbers as doubles, an empty string as an empty cell,
+        /// an error (COM's VT_ERROR) as its int code, which Value2 gives back.</summary>
         private void Put(int row, int column, object? value)
         {
             value = value switch
@@ -404,6 +405,7 @@ namespace ExcelDna.Integration.Excel
                 null => null,
                 string s => s.Length == 0 ? null : s,
                 bool => value,
+                System.Runtime.InteropServices.ErrorWrapper error => error.ErrorCode,
                 _ => Convert.ToDouble(value, CultureInfo.InvariantCulture),
             };
             if (value != null || Peek(row, column) != null) At(row, column).Value = value;

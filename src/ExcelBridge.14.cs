@@ -1,6 +1,0 @@
-namespace TellsheetWin
-{
-    public partial class ExcelBridge
-    {
-    }
-}

@@ -49,7 +49,7 @@ namespace TellsheetWin {
                             left = (double)cell.Left + (double)cell.Width + 3;
                             top = (double)cell.Top + 1;
                         }
-                        sh.Shapes.AddPicture(tmp, 0, -1, left, top, wPt, hPt);
+                        sh.Shapes.AddPicture(tmp, MsoFalse, MsoTrue, left, top, wPt, hPt);
                         inserted++;
                     } finally { try { if (File.Exists(tmp)) File.Delete(tmp); } catch { } }
                 }

@@ -33,7 +33,7 @@ namespace TellsheetWin
                 // Re-activating the previous sheet before hiding matters: Worksheets.Add makes the
                 // new sheet active, and Excel cannot hide the active sheet.
                 previous.Activate();
-                sheet.Visible = 2; // xlSheetVeryHidden
+                sheet.Visible = XlSheetVeryHidden;
             }
             // Cleared on every call, so an empty or non-array rowsEl leaves the sheet blank rather
             // than keeping old rows.

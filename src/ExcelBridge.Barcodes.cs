@@ -25,10 +25,10 @@ namespace TellsheetWin {
                         // Excel measures Width in points but ColumnWidth in character units, so
                         // their ratio converts points to characters; 7.0 is used only when either
                         // is zero, e.g. a hidden column.
-                        double pxPerChar = (double)col.ColumnWidth > 0 && curW > 0 ? curW / (double)col.ColumnWidth : 7.0;
+                        double ptPerChar = (double)col.ColumnWidth > 0 && curW > 0 ? curW / (double)col.ColumnWidth : 7.0;
                         // Example: curW 48 and ColumnWidth 8 give 6 points per char, so colWPt 90
                         // sets ColumnWidth 15.
-                        col.ColumnWidth = colWPt / pxPerChar;
+                        col.ColumnWidth = colWPt / ptPerChar;
                     }
                 foreach (JsonElement it in items.EnumerateArray()) {
                     int row = IntProp(it, "row"), col = IntProp(it, "col");

@@ -19,8 +19,7 @@ namespace TellsheetWin
             // Excel sheet names are). Seed it with EVERY existing worksheet so
             // a new group whose name sanitizes to the same name as an existing
             // sheet gets a distinct name via UniqueName.
-            dynamic app = App;
-            dynamic sheets = app.ActiveWorkbook.Worksheets;
+            dynamic sheets = App.ActiveWorkbook.Worksheets;
             var existing = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             for (int i = 1; i <= (int)sheets.Count; i++) existing.Add((string)sheets[i].Name);
             var created = new List<string>();

@@ -13,12 +13,12 @@ namespace TellsheetWin
         private static List<string> ListSheets()
         {
             // ActiveWorkbookのシート一覧
-            var ws = App.ActiveWorkbook.Worksheets;
+            dynamic sheets = App.ActiveWorkbook.Worksheets;
             var list = new List<(int, string)>(); // (index, name)
             // Excel collections are 1-based, so the loop runs from 1 through Count inclusive.
-            for (int i = 1; i <= (int)ws.Count; i++)
+            for (int i = 1; i <= (int)sheets.Count; i++)
             {
-                dynamic sh = ws[i];
+                dynamic sh = sheets[i];
                 if ((int)sh.Visible == XlSheetVisible)
                     list.Add(((int)sh.Index, (string)sh.Name));
             }

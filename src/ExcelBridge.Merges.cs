@@ -15,8 +15,7 @@ namespace TellsheetWin
         /// </summary>
         private static object ReadSelectionMerges()
         {
-            dynamic a = App;
-            dynamic sel = a.Selection;
+            dynamic sel = App.Selection;
             int rows = (int)sel.Rows.Count;
             int cols = (int)sel.Columns.Count;
             // Row and Column are 1-based sheet indices of the selection's top-left cell; offsets

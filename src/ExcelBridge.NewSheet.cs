@@ -16,13 +16,11 @@ public partial class ExcelBridge
         string? numberFormat = StrOrNull(a, "numberFormat");
         object[,] next = To2D(Prop(a, "next"), out int newRows, out int newCols);
 
-        dynamic excel = App;
-        dynamic wb = excel.ActiveWorkbook;
-        dynamic sheets = wb.Worksheets;
+        dynamic sheets = App.ActiveWorkbook.Worksheets;
         var taken = new System.Collections.Generic.HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
         // Excel sheet collections are 1-based, so the loop runs from 1 to Count inclusive.
-        for (int id = 1; id <= (int)sheets.Count; id++)
-            taken.Add((string)sheets[id].Name);
+        for (int i = 1; i <= (int)sheets.Count; i++)
+            taken.Add((string)sheets[i].Name);
         // Names are collected before the add, so the new sheet's default name cannot clash with
         // the chosen one.
         string name = UniqueName(SanitizeSheetName(baseName), taken);

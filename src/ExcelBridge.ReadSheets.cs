@@ -43,11 +43,9 @@ namespace TellsheetWin
         static object ReadRange(string address)
         {
             dynamic range = ResolveRange(address);
-            string usedAddress = (string)range.Address;
-
             return new
             {
-                address = usedAddress,
+                address = (string)range.Address,
                 startRow = (int)range.Row,
                 startCol = (int)range.Column,
                 grid = ReadGrid(range)

@@ -59,8 +59,7 @@ namespace TellsheetWin
             int cols = (int)sel.Columns.Count;
             object grid = ReadGrid(sel);
             object formulas = ReadFormulas(sel);
-            var result = new { address = addr, rows, cols, grid, formulas };
-            return result;
+            return new { address = addr, rows, cols, grid, formulas };
         }
     }
 }

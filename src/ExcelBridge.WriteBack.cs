@@ -9,11 +9,11 @@ namespace TellsheetWin
         // then Value2, then NumberFormat.
         static object WriteResult(JsonElement a)
         {
-            var by = Str(Prop(a, "source"), "address");
+            var sourceAddress = Str(Prop(a, "source"), "address");
             var numberFormat = StrOrNull(a, "numberFormat");
             object[,] grid = To2D(Prop(a, "next"), out int rows, out int cols);
 
-            dynamic range = ResolveRange(LocalAddress(by));
+            dynamic range = ResolveRange(LocalAddress(sourceAddress));
             // Clearing the whole old range before resizing leaves no stale cells behind when the
             // new grid is smaller than the previous one.
             range.ClearContents();

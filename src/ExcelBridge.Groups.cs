@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Linq.Expressions;
-using System.Net.Http;
 using System.Text.Json;
-using System.Windows.Forms;
-using ExcelDna.Integration;
 
 namespace TellsheetWin
 {

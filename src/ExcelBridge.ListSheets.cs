@@ -5,8 +5,6 @@ namespace TellsheetWin
 {
     public partial class ExcelBridge
     {
-        // ========== 既存メソッド ==========
-
         private static List<string> ListSheets()
         {
             // ActiveWorkbookのシート一覧

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json;
 using Microsoft.Win32;
 
@@ -17,8 +18,7 @@ namespace TellsheetWin
         {
             // A non-array argument counts as no rows; null strings inside become empty cells.
             var rows = rowsEl.ValueKind == JsonValueKind.Array
-                ? new List<string>(System.Linq.Enumerable.Select(rowsEl.EnumerateArray(),
-                    e => e.GetString() ?? ""))
+                ? rowsEl.EnumerateArray().Select(e => e.GetString() ?? "").ToList()
                 : new List<string>();
 
             dynamic sheet = FindSheet(LedgerSheet);
@@ -46,7 +46,7 @@ namespace TellsheetWin
                 // A1:A3 in a single call.
                 sheet.Range[sheet.Cells[1, 1], sheet.Cells[rows.Count, 1]].Value2 = arr;
             }
-            return null; // void
+            return null;
         }
 
         /// <summary>

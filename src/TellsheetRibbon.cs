@@ -350,7 +350,7 @@ namespace TellsheetWin
                 // Resource names carry the assembly's default namespace and folder path as a
                 // prefix, so the match is by suffix only; "clean" matches "...icons.clean.png".
                 // The first hit wins if two names share a suffix.
-                var name = Enumerable.FirstOrDefault(asm.GetManifestResourceNames(), n =>
+                var name = asm.GetManifestResourceNames().FirstOrDefault(n =>
                     n.EndsWith(suffix, StringComparison.OrdinalIgnoreCase));
                 // A missing icon returns null, and the button then shows without an image instead
                 // of failing the ribbon load.

@@ -5,8 +5,9 @@ using System.Text.Json;
 namespace TellsheetWin {
     public partial class ExcelBridge {
         private static object InsertBarcodesNextTo(JsonElement a) {
-            // 在每项所在单元格右侧那一列放图片（条码 + 代码 + 自定义图形）。给了列宽点数时，
-            // 把右侧那一列的宽度设为该点数；给了行高点数时，先把各行的行高设为该值。
+            // Puts a picture (barcode + code + custom graphic) in the column right of each item's cell.
+            // Given a column width in points, that column is set to it; given a row height in
+            // points, each item's row is first set to it.
             string address = Str(a, "address");
             double wPt = DblProp(a, "wPt", 0), hPt = DblProp(a, "hPt", 0), rowHPt = DblProp(a, "rowHeightPt", 0), colWPt = DblProp(a, "colWidthPt", 0);
             bool autoCol = colWPt > 0;
@@ -15,13 +16,13 @@ namespace TellsheetWin {
             dynamic sh = range.Worksheet;
             int inserted = 0;
             if (items.ValueKind == JsonValueKind.Array) {
-                // 先集中设行高/列宽，再往表面贴图片 —— 贴图时单元格就已经是终态。
+                // Row heights and column widths are all set first, so the cells are final when the pictures go in.
                 if (rowHPt > 0)
                     foreach (JsonElement it in items.EnumerateArray()) range.Cells[IntProp(it, "row") + 1, IntProp(it, "col") + 1].EntireRow.RowHeight = rowHPt;
                 if (autoCol)
                     foreach (JsonElement it in items.EnumerateArray()) {
                         dynamic col = range.Cells[IntProp(it, "row") + 1, IntProp(it, "col") + 2].EntireColumn;
-                        double curW = (double)col.Width; // 点
+                        double curW = (double)col.Width; // points
                         // Excel measures Width in points but ColumnWidth in character units, so
                         // their ratio converts points to characters; 7.0 is used only when either
                         // is zero, e.g. a hidden column.
@@ -41,11 +42,11 @@ namespace TellsheetWin {
                         dynamic cell = range.Cells[row + 1, col + 1];
                         double left, top;
                         if (autoCol) {
-                            // 放在单元格右侧那一列里，水平居中，并在行内垂直居中。
+                            // In the column right of the cell, centred across it and centred down the row.
                             left = (double)cell.Left + (double)cell.Width + Math.Max(0, (colWPt - wPt) / 2);
                             top = (double)cell.Top + Math.Max(0, ((double)cell.Height - hPt) / 2);
                         } else {
-                            // 紧贴单元格右侧，靠近顶端。
+                            // Just right of the cell, near its top.
                             left = (double)cell.Left + (double)cell.Width + 3;
                             top = (double)cell.Top + 1;
                         }

@@ -7,7 +7,7 @@ namespace TellsheetWin
     {
         private static List<string> ListSheets()
         {
-            // ActiveWorkbookのシート一覧
+            // The active workbook's sheets
             dynamic sheets = App.ActiveWorkbook.Worksheets;
             var list = new List<(int, string)>(); // (index, name)
             // Excel collections are 1-based, so the loop runs from 1 through Count inclusive.
